@@ -32,6 +32,34 @@ namespace Obsalin
         public int JmlIgnored { get; set; }
         public DateTime LastUpdate { get; set; }
 
+        public string Id { get; set; }
+        public int ToolId { get; set; }
+        public string ListName { get; set; } = "";
+        public string Method { get; set; }
+        public string MethodNext { get; set; }
+        public bool IsCompleted { get; set; }
+        public string Url { get; set; }
+        public int Process { get; set; }
+        public string DriverName { get; set; }
+        public string DriverVersion { get; set; }
+        public string DebugTitle { get; set; }
+        public string DebugMessage { get; set; }
+        public string Subject { get; set; }
+        public string SubjectNext { get; set; }
+        public string SubjectTitle { get; set; }
+        public string SubjectimgLinks { get; set; }
+        public string SubjectNote1 { get; set; }
+        public string SubjectNote2 { get; set; }
+        public string SubjectNote3 { get; set; }
+        public string SubjectTmpData { get; set; }
+        public string ListData { get; set; }
+        public string Result { get; set; }
+        public string CategoryId { get; set; }
+        public string UpdatedByName { get; set; }
+        public DateTime UpdatedDate { get; set; }
+
+        public AppSession() : this("", "", new AppSettings()) { }
+
         public AppSession(string code, string name, AppSettings cfg)
         {
             Code = code;
@@ -59,6 +87,15 @@ namespace Obsalin
             JmlIgnored = 0;
             // Kept in UTC, as SetData also does.
             LastUpdate = DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// Stamps who changed the session and when, from the host's menu form and its signed-in account.
+        /// </summary>
+        public void UpdateEntity(dynamic frmMenu)
+        {
+            UpdatedByName = frmMenu.Account.Name;
+            UpdatedDate = DateTime.Now;
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
 using Obsalin;
 using Mapster;
 using Newtonsoft.Json;
-using Serenity;
 using System.Diagnostics;
-using Z.ExtensionMethods;
 
 namespace Obsalin
 {
@@ -93,8 +91,8 @@ namespace Obsalin
 
         public AppSettings()
         {
-            this.PhoneFormat = Module1.SERT(ge9bf05238d103ce3c410757745cbceg(), 851554709);
-            this.FilterPhoneInitial = Module1.SERT("薋", 668501433);
+            this.PhoneFormat = Module1.XorDecode(ge9bf05238d103ce3c410757745cbceg(), 851554709);
+            this.FilterPhoneInitial = Module1.XorDecode("薋", 668501433);
             this.IsSaveOnlyHasPhone = false;
             this.IntervalListMin = 1;
             this.IntervalListMax = 5;
@@ -102,7 +100,7 @@ namespace Obsalin
             this.IntervalNextPageMax = 5;
             this.IntervalDetailMin = 1;
             this.IntervalDetailMax = 5;
-            this.FilterUrls = Module1.SERT(a3f7115a91684da49bd430b92efa438a(), 1601168725);
+            this.FilterUrls = Module1.XorDecode(a3f7115a91684da49bd430b92efa438a(), 1601168725);
         }
 
         public static string ge9bf05238d103ce3c410757745cbceg()

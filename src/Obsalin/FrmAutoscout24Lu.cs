@@ -12,7 +12,6 @@ using Obsalin.Models;
 using Obsalin.Services;
 using Obsalin.Shared;
 using Obsalin.WebView2.Page;
-using Serenity;
 using Sunny.UI;
 using System;
 using System.Collections.Generic;
@@ -27,7 +26,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Forms;
-using WebView2.DevTools.Dom;
 
 namespace Obsalin
 {
@@ -146,9 +144,9 @@ namespace Obsalin
             await DB.ConnectionMongoDbAsync();
             var List = this.SaveToList.Text;
             if (inputName != null)
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
-                    Builders<ScrapeSession>.Filter.Eq(l => l.ListName, List),
-                    Builders<ScrapeSession>.Update.Set(u => u.ListName, inputName));
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
+                    Builders<AppSession>.Filter.Eq(l => l.ListName, List),
+                    Builders<AppSession>.Update.Set(u => u.ListName, inputName));
 
             await SetDataList(true);
         }
@@ -380,10 +378,10 @@ namespace Obsalin
             DB.ConnectionMongoDb();
             AddLog(CT.Current.SessionCheck, CT.Current.PleaseWaiting, false);
 
-            var Filter9 = Builders<ScrapeSession>.Filter.Eq(l => l.ToolId, this.ToolId);
-            var Filter10 = Builders<ScrapeSession>.Filter.Eq(l => l.Method, CT.SESSION_RESET);
-            var Builder1 = Builders<ScrapeSession>.Filter.And(Filter9, Filter10);
-            var session = await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).Find(Builder1).FirstOrDefaultAsync();
+            var Filter9 = Builders<AppSession>.Filter.Eq(l => l.ToolId, this.ToolId);
+            var Filter10 = Builders<AppSession>.Filter.Eq(l => l.Method, CT.SESSION_RESET);
+            var Builder1 = Builders<AppSession>.Filter.And(Filter9, Filter10);
+            var session = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builder1).FirstOrDefaultAsync();
             if (session != null)
             {
                 AddLog(CT.Current.ResetStarting, CT.Current.PleaseWaiting, false);
@@ -397,15 +395,15 @@ namespace Obsalin
                     AddLog(CT.Current.ResetCache, CT.Current.ResetDone, false);
                 }
 
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS)
-                .FindOneAndDeleteAsync(filter: Builders<ScrapeSession>.Filter.Eq(l => l.Id, session.Id));
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).InsertOneAsync(Session);
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS)
+                .FindOneAndDeleteAsync(filter: Builders<AppSession>.Filter.Eq(l => l.Id, session.Id));
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).InsertOneAsync(Session);
 
                 AddLog(CT.Current.ResetStarting, CT.Current.ResetDone, false);
             }
             else
             {
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).InsertOneAsync(Session);
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).InsertOneAsync(Session);
             }
 
             AddLog(CT.Current.StartStarting, CT.RUNNING, false);
@@ -425,8 +423,8 @@ namespace Obsalin
                 AddLog(CT.Current.DriverDisconnected, CT.Current.DriverClosedByUser, true);
                 AddLog(CT.Current.GlobalCanceled, CT.Current.TryingRefresh, true);
                 AddLog(CT.Current.DeletingProccess, CT.Current.TryingRefresh, false);
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS)
-                .FindOneAndDeleteAsync(filter: Builders<ScrapeSession>.Filter.Eq(l => l.ToolId, this.ToolId) & Builders<ScrapeSession>.Filter.Eq(l => l.Name, Session.Name));
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS)
+                .FindOneAndDeleteAsync(filter: Builders<AppSession>.Filter.Eq(l => l.ToolId, this.ToolId) & Builders<AppSession>.Filter.Eq(l => l.Name, Session.Name));
                 AddLog(CT.Current.DeletingProccess, CT.Current.DeletingDone, false);
                 Application.Exit();
             };
@@ -452,9 +450,9 @@ namespace Obsalin
                 }
 
                 await DB.ConnectionMongoDbAsync();
-                await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
-                    Builders<ScrapeSession>.Filter.Eq(l => l.Id, Session.Id),
-                    Builders<ScrapeSession>.Update
+                await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
+                    Builders<AppSession>.Filter.Eq(l => l.Id, Session.Id),
+                    Builders<AppSession>.Update
                     .Set(u => u.SubjectNext, Session.SubjectNext)
                     .Set(u => u.MethodNext, Session.MethodNext));
 
@@ -537,17 +535,17 @@ namespace Obsalin
                     DB.ConnectionMongoDb();
                     if (SaveData)
                     {
-                        await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
-                            Builders<ScrapeSession>.Filter.Eq(l => l.Id, Session.Id),
-                            Builders<ScrapeSession>.Update
+                        await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
+                            Builders<AppSession>.Filter.Eq(l => l.Id, Session.Id),
+                            Builders<AppSession>.Update
                             .Set(u => u.Name, Session.Name)
                             .Set(u => u.Code, Session.Code)
                             .Set(u => u.UpdatedByName, Session.UpdatedByName)
                             .Set(u => u.UpdatedDate, DateTime.Now));
                     }
-                    await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
-                        Builders<ScrapeSession>.Filter.Eq(l => l.Id, Session.Id),
-                        Builders<ScrapeSession>.Update
+                    await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
+                        Builders<AppSession>.Filter.Eq(l => l.Id, Session.Id),
+                        Builders<AppSession>.Update
                         .Set(u => u.ListData, Session.ListData)
                         .Set(u => u.Subject, Session.Subject)
                         .Set(u => u.SubjectimgLinks, Session.SubjectimgLinks)
@@ -636,7 +634,7 @@ namespace Obsalin
             List<UITreeNode> uITreeNodes = [];
 
             DB.ConnectionMongoDb();
-            var list = await DB.db.GetCollection<ScrapeSession>(CT.TABLE_SESSIONS).Find(Builders<ScrapeSession>.Filter.Eq<int>(l => l.ToolId, Session.ToolId)).ToListAsync();
+            var list = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builders<AppSession>.Filter.Eq<int>(l => l.ToolId, Session.ToolId)).ToListAsync();
             var dv = list.ToDataTable();
             if (!CallFromRefresh)
             {
@@ -684,6 +682,9 @@ namespace Obsalin
         }
         public async void Start()
         {
+            Log = new AxLog(this.rtbLogs, this.AddLog, this.UpdateWaiting);
+            Result = new AxScrape(this.dgvResult, this.Log, this.BtnExportToExcel, this.BtnContinue);
+            Result.OpenUrl += OnResultOpenUrl;
             Result.DataTable.Rows.Clear();
 
             this.Session = new AppSession();
@@ -704,9 +705,6 @@ namespace Obsalin
             Session.Method = "loading...";
             timerSaveSetting.Elapsed += OnTimerSaveToDb;
             timerSaveToDb.Elapsed += OnTimerSaveToDb;
-
-            Log = new AxLog(this.rtbLogs, this.AddLog, this.UpdateWaiting);
-            Result = new AxScrape(this.dgvResult, this.Log, this.BtnExportToExcel, this.BtnContinue);
         }
         public void Stop()
         {
