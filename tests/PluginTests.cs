@@ -6,7 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using MiniExcelLibs;
 using Obsalin;
+using Obsalin.Models;
 using Obsalin.Services;
 using Obsalin.Shared;
 using Xunit;
@@ -28,7 +30,7 @@ public class PluginTests : IDisposable
 
     public PluginTests()
     {
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        UseFormContext();
         DB.ConnectionMongoDb();
         sessions = DB.db.GetCollection<BsonDocument>(CT.TABLE_SESSIONS);
         sessions.DeleteMany(new BsonDocument());
@@ -38,6 +40,12 @@ public class PluginTests : IDisposable
         plugin.PluginForm().Show();
         plugin.Start().Wait();
     }
+
+    /// <summary>
+    /// The form's handlers then run on the form's own thread, as in the host; under the runner's context
+    /// they would wait on the test after it returned.
+    /// </summary>
+    static void UseFormContext() => SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
     public void Dispose() => plugin.PluginForm().Dispose();
 
@@ -76,22 +84,158 @@ public class PluginTests : IDisposable
     [Fact]
     public void EnterInTheLimitBoxStartsARun()
     {
+        UseFormContext();
         sessions.InsertOne(new BsonDocument { { "_id", "old" }, { "ToolId", form.ToolId }, { "Method", CT.SESSION_RESET } });
         Directory.CreateDirectory(SessionFolder);
         File.WriteAllText(Path.Combine(SessionFolder, "cookies"), "");
         Get<TextBox>("LimitResults").Text = "5";
         PressEnter(Get<TextBox>("LimitResults"));
-        Until(() => Stored()?.GetValue("MethodNext", null) == "SCRAPE_SHOW");
+        UntilRunning();
         var stored = Stored();
         Assert.Equal(form.ToolId, stored["ToolId"].AsInt32);
         Assert.Equal(CT.CATEGORY_ALL, stored["Category"].AsString);
         Assert.Equal(5, stored["TargetLimit"].AsInt32);
         Assert.Null(sessions.Find(new BsonDocument("_id", "old")).FirstOrDefault());
         Assert.False(File.Exists(Path.Combine(SessionFolder, "cookies")));
-        var view = Get<SplitContainer>("MainContainer").Panel1.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single();
-        Until(() => view.CoreWebView2.IsDevToolsProtocolEventAvailable("Fetch.requestPaused"));
-        Assert.StartsWith("https://www.autoscout24.be/fr/lst?", view.Source.ToString());
+        Assert.StartsWith("https://www.autoscout24.be/fr/lst?", View.Source.ToString());
         Assert.Contains($"{CT.Current.Limit} : 5", Logs);
-        Assert.Contains($"{CT.Current.CategoryId} : ", Logs);
+        Assert.Equal("", Session.CategoryId);
+    }
+
+    /// <summary>Answers the next modal dialog, once it shows, by clicking the button with that text.</summary>
+    static void Answer(string button, Action<Form> before = null)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+        timer.Tick += (s, e) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+            if (dialog == null) return;
+            timer.Dispose();
+            before?.Invoke(dialog);
+            dialog.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+        };
+    }
+
+    [Fact]
+    public void ClearCacheRemovesTheSessionFolders()
+    {
+        UseFormContext();
+        Directory.CreateDirectory(SessionFolder);
+        var verifier = Path.Combine(App.PathApp, "Obsalin", "Public-Verifier", "User");
+        Directory.CreateDirectory(verifier);
+        File.WriteAllText(Path.Combine(verifier, "state"), "");
+        Answer("Yes");
+        Get<ToolStripMenuItem>("MnClearCache").PerformClick();
+        Until(() => !Directory.Exists(verifier));
+        Assert.Empty(Directory.GetDirectories(App.PathSessions));
+    }
+
+    Microsoft.Web.WebView2.WinForms.WebView2 View => Get<SplitContainer>("MainContainer").Panel1.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().SingleOrDefault();
+
+    /// <summary>Until the run has stored its next step and sent the view to the list page with Fetch enabled.</summary>
+    void UntilRunning() => Until(() => Stored()?.GetValue("MethodNext", null) == "SCRAPE_SHOW" && View.CoreWebView2?.IsDevToolsProtocolEventAvailable("Fetch.requestPaused") == true);
+
+    void StartRun()
+    {
+        Get<Button>("BtnProses").PerformClick();
+        UntilRunning();
+    }
+
+    [Fact]
+    public void ProcessButtonAgainStopsTheRun()
+    {
+        UseFormContext();
+        Get<ComboBox>("Category").SelectedItem = "Kupe";
+        StartRun();
+        Get<Button>("BtnProses").PerformClick();
+        Until(() => Stored()["CategoryId"] == "3");
+        Assert.True(Session.IsCompleted);
+        Assert.False(Session.IsProcessing);
+        Assert.Equal("Tester", Stored()["UpdatedByName"].AsString);
+        Assert.True(Get<Button>("BtnContinue").Visible);
+    }
+
+    [Fact]
+    public void SessionListsShowTheStoredSessionsUnderTheirListNames()
+    {
+        UseFormContext();
+        BsonDocument Stored(string id, string name, string category, string list) =>
+            new() { { "_id", id }, { "ToolId", form.ToolId }, { "Name", name }, { "Category", category }, { "ListName", list } };
+        sessions.InsertMany(new[] { Stored("a", "T1-Tester", CT.CATEGORY_ALL, "Favorit"), Stored("b", "T1-Other", CT.CATEGORY_ALL, ""), Stored("c", "T1-Kupe", "Kupe", "") });
+        var tree = Get<Sunny.UI.UIComboTreeView>("SaveToList");
+        Get<Button>("BtnRefreshList").PerformClick();
+        Until(() => tree.Nodes.Count > 0);
+        Assert.Equal(new[] { "Favorit", "", "T1-Other" }, tree.Nodes.Select(n => n.Text));
+        Assert.Equal("a", tree.Nodes[0].Nodes.Single().Tag);
+        Get<ComboBox>("Category").SelectedItem = "Kupe";
+        Until(() => tree.Nodes.Any(n => n.Text == "T1-Kupe"));
+        Assert.DoesNotContain(tree.Nodes, n => n.Text == "Favorit" || n.Text == "T1-Other");
+    }
+
+    [Fact]
+    public void AddListNamesTheListAndRefusesAnEmptyName()
+    {
+        UseFormContext();
+        StartRun();
+        string refused = null;
+        Answer("Batal", dialog =>
+        {
+            dialog.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            refused = dialog.Controls.OfType<Label>().Single().Text;
+        });
+        Get<Button>("BtnAddList").PerformClick();
+        Until(() => refused != null);
+        Assert.Equal(CT.Current.CategoryNameMustEmpty, refused);
+        Answer("OK", dialog => dialog.Controls.OfType<TextBox>().Single().Text = "Favorit");
+        Get<Button>("BtnAddList").PerformClick();
+        Until(() => Stored()["ListName"] == "Favorit");
+    }
+
+    [Fact]
+    public void ExportWritesTheResultRows()
+    {
+        UseFormContext();
+        Get<TabControl>("Tab1").SelectedIndex = 1;
+        Get<AxScrape>("Result").DataTable.Rows.Add("BMW 320d", "https://www.autoscout24.lu/angebote/1");
+        Get<Button>("BtnExportToExcel").PerformClick();
+        var file = Directory.GetFiles(Path.Combine(App.PathApp, "Obsalin"), "*.xlsx").Single();
+        dynamic row = MiniExcel.Query(file, useHeaderRow: true).Single();
+        Assert.Equal("BMW 320d", (string)row.Subject);
+        Assert.Contains(file, Logs);
+    }
+
+    [Fact]
+    public void SaveToTelleRexInsertsAProductThenReplacesItBySubject()
+    {
+        UseFormContext();
+        var products = DB.db.GetCollection<ProductList>("product_list");
+        var listData = Get<AxScrape>("Result").ListData;
+        listData.Add(new MongoProductList { Subject = "car-1", Data = "first" });
+        Session.IsCompleted = true;
+        form.SaveToTelleRex();
+        Until(() => products.Find(p => true).ToList().Count == 1);
+        var id = products.Find(p => true).Single().Id;
+        listData[0].Data = "second";
+        form.SaveToTelleRex();
+        Until(() => products.Find(p => true).Single().Data == "second");
+        Assert.Equal(id, products.Find(p => true).Single().Id);
+    }
+
+    [Fact]
+    public void LimitThatIsNotANumberFallsBackToTheDefault()
+    {
+        UseFormContext();
+        Get<TextBox>("LimitResults").Text = "abc";
+        StartRun();
+        Assert.Contains($"{CT.Current.Limit} : {CT.DEFAULT_LIMIT}", Logs);
+    }
+
+    [Fact]
+    public void SaveSessionWithNoTargetLimitLogsInsteadOfSaving()
+    {
+        UseFormContext();
+        Session.TargetLimit = 0;
+        form.SaveSession();
+        Assert.Contains("TARGET NOT SET OR STILL 0", Logs);
     }
 }

@@ -105,7 +105,12 @@ namespace Obsalin
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing) components?.Dispose();
+			if (disposing)
+			{
+				components?.Dispose();
+				timerSaveSetting.Dispose();
+				timerSaveToDb.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
