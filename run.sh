@@ -13,7 +13,7 @@ trap "kill $!" EXIT
 export OBSALIN_MONGODB="mongodb://127.0.0.1:$port/obsalin" MONO_IOMAP=all
 display=(); [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
 if [ "${1:-start}" = test ]; then
-  "${display[@]}" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow "${@:2}"
+  "${display[@]}" mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow "${@:2}"
 else
   "${display[@]}" mono example/bin/Debug/net48/Host.exe
 fi

@@ -38,7 +38,7 @@ namespace Microsoft.Web.WebView2.WinForms
             }
         }
 
-        protected override void OnPaint(PaintEventArgs e) => TextRenderer.DrawText(e.Graphics, Text, Font, System.Drawing.Point.Empty, ForeColor);
+        protected override void OnPaint(PaintEventArgs e) => TextRenderer.DrawText(e.Graphics, Text, Font, System.Drawing.Point.Empty, ForeColor, TextFormatFlags.NoPrefix);
 
         public Task EnsureCoreWebView2Async()
         {
