@@ -159,9 +159,9 @@ public class PluginTests : IDisposable
     public void SessionListsShowTheStoredSessionsUnderTheirListNames()
     {
         UseFormContext();
-        BsonDocument Stored(string id, string name, string category, string list) =>
+        BsonDocument Doc(string id, string name, string category, string list) =>
             new() { { "_id", id }, { "ToolId", form.ToolId }, { "Name", name }, { "Category", category }, { "ListName", list } };
-        sessions.InsertMany(new[] { Stored("a", "T1-Tester", CT.CATEGORY_ALL, "Favorit"), Stored("b", "T1-Other", CT.CATEGORY_ALL, ""), Stored("c", "T1-Kupe", "Kupe", "") });
+        sessions.InsertMany(new[] { Doc("a", "T1-Tester", CT.CATEGORY_ALL, "Favorit"), Doc("b", "T1-Other", CT.CATEGORY_ALL, ""), Doc("c", "T1-Kupe", "Kupe", "") });
         var tree = Get<Sunny.UI.UIComboTreeView>("SaveToList");
         Get<Button>("BtnRefreshList").PerformClick();
         Until(() => tree.Nodes.Count > 0);
