@@ -125,14 +125,20 @@ public static class MongoServer
                     return new BsonDocument { { "cursor", new BsonDocument { { "firstBatch", new BsonArray(found) }, { "id", 0L }, { "ns", ns } } }, { "ok", 1 } };
                 case "insert":
                     var writeErrors = new BsonArray();
-                    foreach (var doc in command["documents"].AsBsonArray.Select(d => d.AsBsonDocument))
+                    var toInsert = command["documents"].AsBsonArray;
+                    int n = 0;
+                    for (int i = 0; i < toInsert.Count; i++)
                     {
+                        var doc = toInsert[i].AsBsonDocument;
                         if (!doc.Contains("_id")) doc.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
                         if (docs.Any(d => d["_id"].Equals(doc["_id"])))
-                            writeErrors.Add(new BsonDocument { { "index", writeErrors.Count }, { "code", 11000 }, { "errmsg", $"E11000 duplicate key error collection: {ns} index: _id_ dup key: {{ _id: {doc["_id"].ToJson()} }}" } });
-                        else docs.Add(doc);
+                        {
+                            writeErrors.Add(new BsonDocument { { "index", i }, { "code", 11000 }, { "errmsg", $"E11000 duplicate key error collection: {ns} index: _id_ dup key: {{ _id: {doc["_id"].ToJson()} }}" } });
+                            if (command.GetValue("ordered", true).ToBoolean()) break; // an ordered insert stops at its first error
+                        }
+                        else { docs.Add(doc); n++; }
                     }
-                    var inserted = new BsonDocument { { "n", command["documents"].AsBsonArray.Count - writeErrors.Count }, { "ok", 1 } };
+                    var inserted = new BsonDocument { { "n", n }, { "ok", 1 } };
                     if (writeErrors.Count > 0) inserted["writeErrors"] = writeErrors;
                     return inserted;
                 case "update":
