@@ -124,6 +124,7 @@ public class PluginTests : IDisposable
         var verifier = Path.Combine(App.PathApp, "Obsalin", "Public-Verifier", "User");
         Directory.CreateDirectory(verifier);
         File.WriteAllText(Path.Combine(verifier, "state"), "");
+        Directory.CreateDirectory(Path.Combine(verifier, "Default"));
         Answer("Yes");
         Get<ToolStripMenuItem>("MnClearCache").PerformClick();
         Until(() => !Directory.Exists(verifier));

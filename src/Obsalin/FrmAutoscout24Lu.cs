@@ -196,7 +196,7 @@ namespace Obsalin
             var result = Directory.GetFileSystemEntries(folderPath);
 
             foreach (var item in result)
-                File.Delete(item);
+                if (Directory.Exists(item)) Directory.Delete(item, true); else File.Delete(item);
 
             Directory.Delete(folderPath);
         }
