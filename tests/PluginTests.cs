@@ -190,6 +190,7 @@ public class PluginTests : IDisposable
         Answer("OK", dialog => dialog.Controls.OfType<TextBox>().Single().Text = "Favorit");
         Get<Button>("BtnAddList").PerformClick();
         Until(() => Stored()["ListName"] == "Favorit");
+        Until(() => Get<Sunny.UI.UIComboTreeView>("SaveToList").Nodes.Any(n => n.Text == "Favorit"));
     }
 
     [Fact]

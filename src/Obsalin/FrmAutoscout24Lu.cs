@@ -636,7 +636,6 @@ namespace Obsalin
             DB.ConnectionMongoDb();
             var list = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builders<AppSession>.Filter.Eq<int>(l => l.ToolId, Session.ToolId)).ToListAsync();
             var dv = list.ToDataTable();
-            if (!CallFromRefresh)
             {
                 var rows = (from DataRow row in dv.Rows
                             where row["Category"].ToStr() == Session.Category
