@@ -148,12 +148,16 @@ public class PluginTests : IDisposable
         UseFormContext();
         Get<ComboBox>("Category").SelectedItem = "Kupe";
         StartRun();
+        Get<System.Timers.Timer>("timerSaveSetting").Interval = 100;
         Get<Button>("BtnProses").PerformClick();
         Until(() => Stored()["CategoryId"] == "3");
         Assert.True(Session.IsCompleted);
         Assert.False(Session.IsProcessing);
         Assert.Equal("Tester", Stored()["UpdatedByName"].AsString);
         Assert.True(Get<Button>("BtnContinue").Visible);
+        // From then on the settings timer saves the session.
+        Session.Subject = "car-2";
+        Until(() => Stored()["Subject"] == "car-2");
     }
 
     [Fact]
@@ -213,12 +217,11 @@ public class PluginTests : IDisposable
         var products = DB.db.GetCollection<ProductList>("product_list");
         var listData = Get<AxScrape>("Result").ListData;
         listData.Add(new MongoProductList { Subject = "car-1", Data = "first" });
+        // Once the session is completed, the database timer uploads the products every three seconds.
         Session.IsCompleted = true;
-        form.SaveToTelleRex();
         Until(() => products.Find(p => true).ToList().Count == 1);
         var id = products.Find(p => true).Single().Id;
         listData[0].Data = "second";
-        form.SaveToTelleRex();
         Until(() => products.Find(p => true).Single().Data == "second");
         Assert.Equal(id, products.Find(p => true).Single().Id);
     }

@@ -702,12 +702,15 @@ namespace Obsalin
             this.SetupBrowser();
 
             Session.Method = "loading...";
-            timerSaveSetting.Elapsed += OnTimerSaveToDb;
+            timerSaveSetting.Elapsed += (s, e) => SaveSession();
             timerSaveToDb.Elapsed += OnTimerSaveToDb;
+            timerSaveToDb.Start();
         }
         public void Stop()
         {
             Session.IsProcessing = false;
+            timerSaveSetting.Stop();
+            timerSaveToDb.Stop();
             this.Log?.Stop();
             this.Result?.Stop();
             this.Driver?.DisposeAsync();
