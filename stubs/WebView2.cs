@@ -1,6 +1,7 @@
 // Stand-in for Microsoft's WebView2 WinForms control (Microsoft.Web.WebView2), which needs Edge's WebView2 runtime
 // on Windows. It keeps only what the plug-in calls and answers the DevTools methods it sends from their
-// parameters; it fetches nothing from the network and runs no script.
+// parameters; it fetches nothing from the network and runs no script. While Fetch is enabled it holds each navigation
+// until the plug-in continues it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,10 +32,13 @@ namespace Microsoft.Web.WebView2.WinForms
             set
             {
                 EnsureCoreWebView2Async();
-                source = value;
-                Text = value.ToString();
-                Invalidate();
-                NavigationCompleted?.Invoke(this, EventArgs.Empty);
+                CoreWebView2.Request(value, () =>
+                {
+                    source = value;
+                    Text = value.ToString();
+                    Invalidate();
+                    NavigationCompleted?.Invoke(this, EventArgs.Empty);
+                });
             }
         }
 
@@ -79,6 +83,8 @@ namespace Microsoft.Web.WebView2.Core
         public const string Version = "WebView2-Stand-in/1.0";
         private readonly WinForms.WebView2 view;
         private readonly HashSet<string> enabledDomains = new();
+        private readonly Dictionary<string, Action> pausedRequests = new();
+        private int requestCount;
 
         public CoreWebView2(WinForms.WebView2 view) => this.view = view;
 
@@ -93,6 +99,20 @@ namespace Microsoft.Web.WebView2.Core
         // Nothing is fetched, so no request ever reaches a filter.
         public void AddWebResourceRequestedFilter(string uri, CoreWebView2WebResourceContext context) { }
 
+        /// <summary>Loads at once; while Fetch is enabled the request is paused, as in a browser, until Fetch.continueRequest.</summary>
+        internal void Request(Uri uri, Action load)
+        {
+            if (!enabledDomains.Contains("Fetch"))
+            {
+                load();
+                return;
+            }
+            var requestId = $"interception-job-{++requestCount}";
+            pausedRequests[requestId] = load;
+            var parameters = new BsonDocument { { "requestId", requestId }, { "request", new BsonDocument("url", uri.ToString()) } };
+            DevToolsProtocolEventReceived?.Invoke(this, new() { EventName = "Fetch.requestPaused", ParameterObjectAsJson = parameters.ToJson() });
+        }
+
         public Task<string> CallDevToolsProtocolMethodAsync(string methodName, string parametersAsJson)
         {
             var parameters = BsonDocument.Parse(parametersAsJson);
@@ -106,6 +126,12 @@ namespace Microsoft.Web.WebView2.Core
             {
                 view.Source = new Uri(parameters["url"].AsString);
                 return Task.FromResult(new BsonDocument("frameId", view.GetHashCode().ToString()).ToJson());
+            }
+            if (methodName == "Fetch.continueRequest" && pausedRequests.TryGetValue(parameters["requestId"].AsString, out var load))
+            {
+                pausedRequests.Remove(parameters["requestId"].AsString);
+                load();
+                return Task.FromResult("{}");
             }
             if (methodName == "Browser.getVersion")
                 return Task.FromResult(new BsonDocument { { "protocolVersion", "1.3" }, { "product", Version } }.ToJson());

@@ -100,6 +100,11 @@ public class PluginTests : IDisposable
         Assert.StartsWith("https://www.autoscout24.be/fr/lst?", View.Source.ToString());
         Assert.Contains($"{CT.Current.Limit} : 5", Logs);
         Assert.Equal("", Session.CategoryId);
+        // With Fetch enabled, a result's link that is double-clicked still loads in the view.
+        Get<TabControl>("Tab1").SelectedIndex = 1;
+        Get<AxScrape>("Result").DataTable.Rows.Add("BMW 320d", "https://www.autoscout24.lu/angebote/1");
+        typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<DataGridView>("dgvResult"), new object[] { new DataGridViewCellEventArgs(1, 0) });
+        Until(() => View.Source.ToString() == "https://www.autoscout24.lu/angebote/1");
     }
 
     /// <summary>Answers the next modal dialog, once it shows, by clicking the button with that text.</summary>

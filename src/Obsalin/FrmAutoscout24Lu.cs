@@ -413,6 +413,7 @@ namespace Obsalin
             Session.IsProcessing = true;
             var options = new ChromeDriverFactoryOptions(Session);
             WebView2DevToolsContext context = await ChromeDriverFactory.CreateAsync(options);
+            WebView2DevToolsContext.SetupPlaywright -= Helper.SetupPlaywright;
             WebView2DevToolsContext.SetupPlaywright += Helper.SetupPlaywright;
             WebView2DevToolsContext driver = await WebView2DevToolsContext.ConnectAsync(this.Browser.WebView, options: context.Options);
             Driver = driver;
@@ -485,9 +486,11 @@ namespace Obsalin
                         }
                         else await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.enable", "{}");
 
+                        Browser.WebView.CoreWebView2.DevToolsProtocolEventReceived -= CoreWebView2_DevToolsProtocolEventReceived;
                         Browser.WebView.CoreWebView2.DevToolsProtocolEventReceived += new EventHandler<CoreWebView2DevToolsProtocolEventReceivedEventArgs>(CoreWebView2_DevToolsProtocolEventReceived);
                         Browser.WebView.CoreWebView2.AddWebResourceRequestedFilter("https://*", CoreWebView2WebResourceContext.Document);
                         Browser.WebView.CoreWebView2.AddWebResourceRequestedFilter("https://*", CoreWebView2WebResourceContext.Fetch);
+                        Browser.WebView.CoreWebView2.WebResourceRequested -= CoreWebView2_WebResourceRequested;
                         Browser.WebView.CoreWebView2.WebResourceRequested += new EventHandler<CoreWebView2WebResourceRequestedEventArgs>(CoreWebView2_WebResourceRequested);
                     }
                     Session.IsProcessing = true;
@@ -513,6 +516,8 @@ namespace Obsalin
             async void CoreWebView2_DevToolsProtocolEventReceived(object sender, CoreWebView2DevToolsProtocolEventReceivedEventArgs e)
             {
                 var x = e.ParameterObjectAsJson;
+                if (e.EventName == "Fetch.requestPaused")
+                    await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.continueRequest", "{\"requestId\": \"" + (string)JsonConvert.DeserializeObject<dynamic>(x).requestId + "\"}");
             }
         }
         private void StopScrape()
