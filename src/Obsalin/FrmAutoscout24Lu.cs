@@ -509,8 +509,15 @@ namespace Obsalin
             {
                 if (e.Request.Uri.Contains("https://www.autoscout24.be/cms-service/api/v1/aggregations?instance="))
                 {
-                    string defferalid = await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.takeResponseBodyForInterceptionAsStream", "{\"interceptionId\": \"" + e.ResourceContext.ToString() + "\"}");
-                    dynamic json = JsonConvert.DeserializeObject(defferalid);
+                    try
+                    {
+                        string defferalid = await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.takeResponseBodyForInterceptionAsStream", "{\"interceptionId\": \"" + e.ResourceContext.ToString() + "\"}");
+                        dynamic json = JsonConvert.DeserializeObject(defferalid);
+                    }
+                    catch (Exception ex)
+                    {
+                        AddLog($"Module = WebResourceRequested, ex {ex.Message}", CT.Current.GlobalException, true);
+                    }
                 }
             }
             async void CoreWebView2_DevToolsProtocolEventReceived(object sender, CoreWebView2DevToolsProtocolEventReceivedEventArgs e)
