@@ -50,7 +50,7 @@ namespace Obsalin
 
         private bool IsLastSessionNotCompleted = false;
         private DateTime LastUpdateSession = DateTime.Now;
-        private List<string> LstStr = new();
+        private List<string> ResultColumns = new();
         private readonly HtmlParser Parser = new();
         private readonly System.Timers.Timer timerSaveSetting = new System.Timers.Timer
         {
@@ -113,7 +113,7 @@ namespace Obsalin
             else
             {
                 StopScrape();
-                AddLog(CT.Current.StopByUser, CT.正在停止, true);
+                AddLog(CT.Current.StopByUser, CT.STOPPING, true);
             }
         }
         private void BtnContinue_Click(object sender, EventArgs e)
@@ -142,10 +142,10 @@ namespace Obsalin
             var inputName = this.InputRequired(title, text, "", CT.Current.CategoryNameMustEmpty);
 
             await DB.ConnectionMongoDbAsync();
-            var List = this.SaveToList.Text;
+            var listName = this.SaveToList.Text;
             if (inputName != null)
                 await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).UpdateOneAsync(
-                    Builders<AppSession>.Filter.Eq(l => l.ListName, List),
+                    Builders<AppSession>.Filter.Eq(l => l.ListName, listName),
                     Builders<AppSession>.Update.Set(u => u.ListName, inputName));
 
             await SetDataList(true);
@@ -367,7 +367,7 @@ namespace Obsalin
             this.Result.ShowHide(false, this.BtnContinue);
             this.Result.ShowHide(false, this.BtnExportToExcel);
             this.Result.DataTable.Rows.Clear();
-            this.LstStr.Clear();
+            this.ResultColumns.Clear();
 
             this.Session.ToolId = this.ToolId;
             this.Session.Id = ScrapingHelper.GetSessionId(this.Account);
@@ -378,10 +378,10 @@ namespace Obsalin
             DB.ConnectionMongoDb();
             AddLog(CT.Current.SessionCheck, CT.Current.PleaseWaiting, false);
 
-            var Filter9 = Builders<AppSession>.Filter.Eq(l => l.ToolId, this.ToolId);
-            var Filter10 = Builders<AppSession>.Filter.Eq(l => l.Method, CT.SESSION_RESET);
-            var Builder1 = Builders<AppSession>.Filter.And(Filter9, Filter10);
-            var session = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builder1).FirstOrDefaultAsync();
+            var toolFilter = Builders<AppSession>.Filter.Eq(l => l.ToolId, this.ToolId);
+            var resetFilter = Builders<AppSession>.Filter.Eq(l => l.Method, CT.SESSION_RESET);
+            var resetSessionFilter = Builders<AppSession>.Filter.And(toolFilter, resetFilter);
+            var session = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(resetSessionFilter).FirstOrDefaultAsync();
             if (session != null)
             {
                 AddLog(CT.Current.ResetStarting, CT.Current.PleaseWaiting, false);
@@ -511,8 +511,8 @@ namespace Obsalin
                 {
                     try
                     {
-                        string defferalid = await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.takeResponseBodyForInterceptionAsStream", "{\"interceptionId\": \"" + e.ResourceContext.ToString() + "\"}");
-                        dynamic json = JsonConvert.DeserializeObject(defferalid);
+                        string response = await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.takeResponseBodyForInterceptionAsStream", "{\"interceptionId\": \"" + e.ResourceContext.ToString() + "\"}");
+                        dynamic json = JsonConvert.DeserializeObject(response);
                     }
                     catch (Exception ex)
                     {
@@ -522,9 +522,9 @@ namespace Obsalin
             }
             async void CoreWebView2_DevToolsProtocolEventReceived(object sender, CoreWebView2DevToolsProtocolEventReceivedEventArgs e)
             {
-                var x = e.ParameterObjectAsJson;
+                var parameters = e.ParameterObjectAsJson;
                 if (e.EventName == "Fetch.requestPaused")
-                    await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.continueRequest", "{\"requestId\": \"" + (string)JsonConvert.DeserializeObject<dynamic>(x).requestId + "\"}");
+                    await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.continueRequest", "{\"requestId\": \"" + (string)JsonConvert.DeserializeObject<dynamic>(parameters).requestId + "\"}");
             }
         }
         private void StopScrape()
@@ -540,7 +540,7 @@ namespace Obsalin
                     if (SaveData)
                     {
                         timerSaveSetting.Stop();
-                        if (this.LstStr.Count > 0) Result.ListData.ToDataTable(this.LstStr, this.Result.DataTable);
+                        if (this.ResultColumns.Count > 0) Result.ListData.ToDataTable(this.ResultColumns, this.Result.DataTable);
                     }
                     else if (DateTime.Now <= LastUpdateSession.AddSeconds(3)) return;
 
@@ -626,8 +626,8 @@ namespace Obsalin
                             await DB.db.GetCollection<ProductList>("product_list").InsertOneAsync(z.Adapt<ProductList>());
                         else
                         {
-                            var ObjectId = result.FirstOrDefault().Id;
-                            await DB.db.GetCollection<ProductList>("product_list").ReplaceOneAsync(l => l.Id == ObjectId, z.Adapt<ProductList>());
+                            var id = result.FirstOrDefault().Id;
+                            await DB.db.GetCollection<ProductList>("product_list").ReplaceOneAsync(l => l.Id == id, z.Adapt<ProductList>());
                         }
                     }
                     AddLog(CT.Current.DatabaseConnecting, CT.Current.DatabaseConnecting, Session.IsDebug);

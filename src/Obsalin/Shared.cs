@@ -20,7 +20,7 @@ namespace Obsalin.Shared
         public const string CATEGORY_ALL = "Semua";
         public const string DRIVER_CLOSED = "DRIVER_CLOSED";
         public const string SESSION_RESET = "SESSION_RESET";
-        public const string 正在停止 = "Menghentikan...";
+        public const string STOPPING = "Menghentikan...";
 
         public static readonly Texts Current = new();
     }
