@@ -283,7 +283,7 @@ namespace Obsalin
                 else
                 {
                     string url = Session.Url;
-                    var setCat = Browser.WebView.CoreWebView2.ExecuteScriptAsync(@$"setTimeout(() => {{window.location.href='{url}';}},1500)");
+                    _ = Browser.WebView.CoreWebView2.ExecuteScriptAsync(@$"setTimeout(() => {{window.location.href='{url}';}},1500)");
                 }
             }
         }
@@ -386,7 +386,7 @@ namespace Obsalin
             {
                 AddLog(CT.Current.ResetStarting, CT.Current.PleaseWaiting, false);
 
-                string path = $@"{App.PathSessions}{@"\"}{this.Account.Code}{CT.TOOL_CODE}{this.Account.Id}{CT.TOOL_CODE}";
+                string path = $@"{App.PathSessions}\{this.Account.Code}{CT.TOOL_CODE}{this.Account.Id}{CT.TOOL_CODE}";
 
                 if (Directory.Exists(path))
                 {
@@ -487,11 +487,11 @@ namespace Obsalin
                         else await Browser.WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Fetch.enable", "{}");
 
                         Browser.WebView.CoreWebView2.DevToolsProtocolEventReceived -= CoreWebView2_DevToolsProtocolEventReceived;
-                        Browser.WebView.CoreWebView2.DevToolsProtocolEventReceived += new EventHandler<CoreWebView2DevToolsProtocolEventReceivedEventArgs>(CoreWebView2_DevToolsProtocolEventReceived);
+                        Browser.WebView.CoreWebView2.DevToolsProtocolEventReceived += CoreWebView2_DevToolsProtocolEventReceived;
                         Browser.WebView.CoreWebView2.AddWebResourceRequestedFilter("https://*", CoreWebView2WebResourceContext.Document);
                         Browser.WebView.CoreWebView2.AddWebResourceRequestedFilter("https://*", CoreWebView2WebResourceContext.Fetch);
                         Browser.WebView.CoreWebView2.WebResourceRequested -= CoreWebView2_WebResourceRequested;
-                        Browser.WebView.CoreWebView2.WebResourceRequested += new EventHandler<CoreWebView2WebResourceRequestedEventArgs>(CoreWebView2_WebResourceRequested);
+                        Browser.WebView.CoreWebView2.WebResourceRequested += CoreWebView2_WebResourceRequested;
                     }
                     Session.IsProcessing = true;
 
@@ -607,8 +607,7 @@ namespace Obsalin
                     List<MongoProductList> listProduct = new();
                     foreach (var item in dataList)
                     {
-                        var x = (MongoProductList)item;
-                        listProduct.Add(x);
+                        listProduct.Add(item);
                     }
 
                     AddLog("CurrentCount", Result.GetCurrentCount(), this.IsDebug.Checked);
