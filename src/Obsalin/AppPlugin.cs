@@ -1,9 +1,5 @@
 using System;
-using Obsalin;
 using System.Threading.Tasks;
-using System.Runtime.CompilerServices;
-using System.Windows.Forms;
-using Microsoft.CSharp.RuntimeBinder;
 
 namespace Obsalin
 {

@@ -1,26 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
 using System.Linq;
-using System.Net.Http;
-using System.Runtime.Remoting.Messaging;
-using System.Security.Cryptography;
 using System.Windows.Forms;
-using AngleSharp;
-using AngleSharp.Html.Parser;
-using Microsoft.CSharp.RuntimeBinder;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Microsoft.Web.WebView2.WinForms;
-using Microsoft.Web.WebView2.Core;
-using Mapster;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using Microsoft.Win32;
 using Obsalin.Shared;
 using Sunny.UI;
-using DbType = System.Data.DbType;
-using System.Runtime.CompilerServices;
 
 namespace Obsalin
 {

@@ -1,9 +1,6 @@
-using AngleSharp.Dom;
 using AngleSharp.Html.Parser;
 using Mapster;
-using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.WinForms;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
@@ -15,16 +12,11 @@ using Obsalin.WebView2.Page;
 using Sunny.UI;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Contexts;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows.Forms;
 
 namespace Obsalin
