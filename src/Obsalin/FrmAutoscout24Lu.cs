@@ -319,8 +319,8 @@ namespace Obsalin
             {
                 indicator = 1;
                 var path = $@"{App.PathSessions}{this.Account.Code}{CT.TOOL_CODE}{this.Account.Id}{CT.TOOL_CODE}";
-                var u = GetCategoryId(Session.Category);
-                var url = UrlUtama + CT.LIST_CAT_PATH + u;
+                var categoryId = GetCategoryId(Session.Category);
+                var url = UrlUtama + CT.LIST_CAT_PATH + categoryId;
 
                 ObsalinBrowserConfig cfg = new()
                 {
@@ -609,16 +609,16 @@ namespace Obsalin
                         AddLog("DataList", item.Data, this.IsDebug.Checked);
                     }
 
-                    foreach (var z in listProduct)
+                    foreach (var product in listProduct)
                     {
-                        var result = await DB.db.GetCollection<ProductList>("product_list").Find(new BsonDocument("Subject", z.Subject)).ToListAsync();
+                        var result = await DB.db.GetCollection<ProductList>("product_list").Find(new BsonDocument("Subject", product.Subject)).ToListAsync();
 
                         if (result == null || result.Count == 0)
-                            await DB.db.GetCollection<ProductList>("product_list").InsertOneAsync(z.Adapt<ProductList>());
+                            await DB.db.GetCollection<ProductList>("product_list").InsertOneAsync(product.Adapt<ProductList>());
                         else
                         {
                             var id = result.FirstOrDefault().Id;
-                            await DB.db.GetCollection<ProductList>("product_list").ReplaceOneAsync(l => l.Id == id, z.Adapt<ProductList>());
+                            await DB.db.GetCollection<ProductList>("product_list").ReplaceOneAsync(l => l.Id == id, product.Adapt<ProductList>());
                         }
                     }
                     AddLog(CT.Current.DatabaseConnecting, CT.Current.DatabaseConnecting, Session.IsDebug);
@@ -638,23 +638,23 @@ namespace Obsalin
 
             DB.ConnectionMongoDb();
             var list = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builders<AppSession>.Filter.Eq<int>(l => l.ToolId, Session.ToolId)).ToListAsync();
-            var dv = list.ToDataTable();
+            var sessions = list.ToDataTable();
             {
-                var rows = (from DataRow row in dv.Rows
+                var rows = (from DataRow row in sessions.Rows
                             where row["Category"].ToStr() == Session.Category
                             select row).ToList();
-                var dv2 = rows.Count > 0 ? rows.CopyToDataTable() : null;
+                var categorySessions = rows.Count > 0 ? rows.CopyToDataTable() : null;
 
-                if (dv2 != null)
+                if (categorySessions != null)
                 {
-                    foreach (DataRow item in dv2.Rows)
+                    foreach (DataRow item in categorySessions.Rows)
                     {
                         var n = new UITreeNode(item["ListName"].ToStr());
 
                         if (uITreeNodes.Contains(n) == false) uITreeNodes.Add(n);
                     }
 
-                    foreach (DataRow item in dv2.Rows)
+                    foreach (DataRow item in categorySessions.Rows)
                     {
                         var n = new UITreeNode(item["Name"].ToStr())
                         {
