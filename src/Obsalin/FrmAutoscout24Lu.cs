@@ -140,7 +140,7 @@ namespace Obsalin
                     Builders<AppSession>.Filter.Eq(l => l.ListName, listName),
                     Builders<AppSession>.Update.Set(u => u.ListName, inputName));
 
-            await SetDataList(true);
+            await SetDataList();
         }
         private async void BtnRefreshList_Click(object sender, EventArgs e)
         {
@@ -449,7 +449,7 @@ namespace Obsalin
                     .Set(u => u.SubjectNext, Session.SubjectNext)
                     .Set(u => u.MethodNext, Session.MethodNext));
 
-                await this.SetDataList(true);
+                await this.SetDataList();
 
                 if (Browser.Cfg.AutoInitDriver == false)
                 {
@@ -631,7 +631,7 @@ namespace Obsalin
                 AddLog(stadium, subject, true);
             }
         }
-        public async Task SetDataList(bool CallFromRefresh = false)
+        public async Task SetDataList()
         {
             this.SaveToList.Nodes.Clear();
             List<UITreeNode> uITreeNodes = [];
@@ -639,47 +639,45 @@ namespace Obsalin
             DB.ConnectionMongoDb();
             var list = await DB.db.GetCollection<AppSession>(CT.TABLE_SESSIONS).Find(Builders<AppSession>.Filter.Eq<int>(l => l.ToolId, Session.ToolId)).ToListAsync();
             var sessions = list.ToDataTable();
+            var rows = (from DataRow row in sessions.Rows
+                        where row["Category"].ToStr() == Session.Category
+                        select row).ToList();
+            var categorySessions = rows.Count > 0 ? rows.CopyToDataTable() : null;
+
+            if (categorySessions != null)
             {
-                var rows = (from DataRow row in sessions.Rows
-                            where row["Category"].ToStr() == Session.Category
-                            select row).ToList();
-                var categorySessions = rows.Count > 0 ? rows.CopyToDataTable() : null;
-
-                if (categorySessions != null)
+                foreach (DataRow item in categorySessions.Rows)
                 {
-                    foreach (DataRow item in categorySessions.Rows)
-                    {
-                        var n = new UITreeNode(item["ListName"].ToStr());
+                    var n = new UITreeNode(item["ListName"].ToStr());
 
+                    if (uITreeNodes.Contains(n) == false) uITreeNodes.Add(n);
+                }
+
+                foreach (DataRow item in categorySessions.Rows)
+                {
+                    var n = new UITreeNode(item["Name"].ToStr())
+                    {
+                        Tag = item["_id"].ToStr()
+                    };
+
+                    if (item["ListName"].ToStr() == string.Empty)
+                    {
                         if (uITreeNodes.Contains(n) == false) uITreeNodes.Add(n);
                     }
-
-                    foreach (DataRow item in categorySessions.Rows)
+                    else
                     {
-                        var n = new UITreeNode(item["Name"].ToStr())
+                        foreach (var item2 in uITreeNodes)
                         {
-                            Tag = item["_id"].ToStr()
-                        };
-
-                        if (item["ListName"].ToStr() == string.Empty)
-                        {
-                            if (uITreeNodes.Contains(n) == false) uITreeNodes.Add(n);
-                        }
-                        else
-                        {
-                            foreach (var item2 in uITreeNodes)
+                            if (item2.Text == item["ListName"].ToStr())
                             {
-                                if (item2.Text == item["ListName"].ToStr())
-                                {
-                                    if (item2.Nodes == null) item2.Nodes = new UITreeNodeCollection();
+                                if (item2.Nodes == null) item2.Nodes = new UITreeNodeCollection();
 
-                                    if (item2.Nodes.Contains(n) == false) item2.Nodes.Add(n);
-                                }
+                                if (item2.Nodes.Contains(n) == false) item2.Nodes.Add(n);
                             }
                         }
                     }
-                    SaveToList.Nodes.AddRange(uITreeNodes);
                 }
+                SaveToList.Nodes.AddRange(uITreeNodes);
             }
         }
         public async void Start()
